@@ -253,6 +253,7 @@ namespace EvveDex
             int timeout = 30000;
 
             SelectStatus = -1;
+            IsSensor = false;   //设置货道不测货
             byte[] SlotBytes = new byte[6];
             SlotBytes[1] = (byte)(255 - SlotBytes[0]);
 

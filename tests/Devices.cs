@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Xunit;
+
+/// <summary>
+/// One stand-in of stubs/devices on the far end of a socat pair; Port is the driver's end.
+/// </summary>
+public sealed class Device : IDisposable
+{
+    public readonly string Port;
+    readonly Process socat, stub;
+    readonly BlockingCollection<string> lines = new BlockingCollection<string>();
+
+    public Device(string dir, string name, string args)
+    {
+        Port = Path.Combine(dir, name);
+        string far = Port + "-far";
+        socat = Process.Start("socat", $"pty,raw,echo=0,link={Port} pty,raw,echo=0,link={far}");
+        for (int i = 0; i < 100 && !File.Exists(far); i++)
+            Thread.Sleep(20);
+        var info = new ProcessStartInfo("dotnet", $"{AppContext.BaseDirectory}devices.dll {args.Replace("PORT", far)}")
+        { RedirectStandardOutput = true, StandardOutputEncoding = System.Text.Encoding.UTF8 };
+        stub = Process.Start(info);
+        stub.OutputDataReceived += (s, e) => { if (e.Data != null) lines.Add(e.Data); };
+        stub.BeginOutputReadLine();
+        Assert.StartsWith("ready on", Next());
+    }
+
+    /// <summary>The next line the stand-in printed, or null after 5 s.</summary>
+    public string Next() => lines.TryTake(out string line, 5000) ? line : null;
+
+    /// <summary>Reads on until a line holds the text; false if none does within 5 s of the last.</summary>
+    public bool Saw(string text)
+    {
+        for (string line; (line = Next()) != null;)
+            if (line.Contains(text))
+                return true;
+        return false;
+    }
+
+    /// <summary>Forgets what the stand-in printed so far.</summary>
+    public void Clear()
+    {
+        while (lines.TryTake(out _)) { }
+    }
+
+    public void Dispose()
+    {
+        stub.Kill();
+        socat.Kill();
+    }
+}
+
+/// <summary>The board and the printers, started once for all tests of the "devices" collection.</summary>
+public sealed class Devices : IDisposable
+{
+    public const string Slots = "1-10 3";   // slots 1-10 are fitted, and 3 of them is empty
+    readonly string dir = Directory.CreateTempSubdirectory("devices").FullName;
+    public readonly Device Board, Printer, NoPaper;
+
+    public Devices()
+    {
+        // The drivers' serial events run on the thread pool while their callers poll with fixed
+        // timeouts; with other tests running beside them, a pool that grows slowly misses those.
+        ThreadPool.SetMinThreads(16, 16);
+        Board = new Device(dir, "board", "board PORT " + Slots);
+        Printer = new Device(dir, "printer", "printer PORT");
+        NoPaper = new Device(dir, "nopaper", "printer PORT no-paper");
+    }
+
+    public void Dispose()
+    {
+        Board.Dispose();
+        Printer.Dispose();
+        NoPaper.Dispose();
+        Directory.Delete(dir, true);
+    }
+}
+
+[CollectionDefinition("devices")]
+public class DevicesCollection : ICollectionFixture<Devices> { }

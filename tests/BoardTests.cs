@@ -22,6 +22,16 @@ public class BoardTests
     }
 
     [Fact]
+    public void One_huo_dao_dispenses_twice()
+    {
+        huo_dao board = new huo_dao();
+        string errstr = "";
+        Assert.Equal(0, board.chu_huo(devices.Board.Port, 1, 1, true, ref errstr));
+        Assert.Equal(0, board.chu_huo(devices.Board.Port, 1, 2, true, ref errstr));
+        Assert.Equal("出货 正常 检测到出货", errstr);
+    }
+
+    [Fact]
     public void Dispense_faults_are_told_apart()
     {
         Assert.Equal((0x90, "出货 正常 未检测到出货"), ChuHuo(3, true));

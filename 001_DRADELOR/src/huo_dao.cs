@@ -170,7 +170,6 @@ namespace DRADELOR
                     }
                    
                     com_close();
-                  com_port_huo_dao.DataReceived += new SerialDataReceivedEventHandler(du_com2);
                     if (this.huodao_data == null) { errstr = "货道超时"; return 0x81; }
                     if (huodao_data.Length != 5) { errstr = "通讯异常"; return 0x82; }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -29,8 +30,17 @@ public sealed class Device : IDisposable
         Assert.StartsWith("ready on", Next());
     }
 
-    /// <summary>The next line the stand-in printed, or null after 5 s.</summary>
-    public string Next() => lines.TryTake(out string line, 5000) ? line : null;
+    /// <summary>The next line the stand-in printed, or null after the wait (5 s).</summary>
+    public string Next(int wait = 5000) => lines.TryTake(out string line, wait) ? line : null;
+
+    /// <summary>The lines printed from now on, up to the one that holds the text.</summary>
+    public List<string> Until(string text)
+    {
+        var got = new List<string>();
+        for (string line; !(got.Count > 0 && got[^1].Contains(text)) && (line = Next()) != null;)
+            got.Add(line);
+        return got;
+    }
 
     /// <summary>Reads on until a line holds the text; false if none does within 5 s of the last.</summary>
     public bool Saw(string text)

@@ -37,7 +37,6 @@ namespace EvveDex
             // A fresh port is built on each open; calling this twice without CloseCOM leaves the
             // earlier port open.
             com_port = new SerialPort();
-            com_port.DataReceived += new SerialDataReceivedEventHandler(comPort_DataReceived);
 
             com_port.PortName = port;
             com_port.BaudRate = baudrate;
@@ -58,8 +57,8 @@ namespace EvveDex
         #endregion
         #region 私有方法
         /// <summary>
-        /// Drains every byte into SSPDataIn, which discards them; bytes read here never reach
-        /// Receive, so the two can race for the same reply.
+        /// Drains every byte into SSPDataIn, which discards them; not subscribed, since Receive
+        /// reads the printer's replies.
         /// </summary>
         private void comPort_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
@@ -165,9 +164,7 @@ namespace EvveDex
             try
             {
                 string print = string.Empty;
-                // Lines before Array.Length / 2 form the first block; index Array.Length / 2 is
-                // never printed. Example: with 5 lines, indexes 0, 1, 3 and 4 print and 2 is
-                // skipped.
+                // Lines before Array.Length / 2 form the first block.
                 for (int i = 0; i < Array.Length / 2; i++)
                 {
                     print += Array[i] + "\n";
@@ -176,8 +173,7 @@ namespace EvveDex
                 com_port.Write(Data, 0, Data.Length);
 
                 print = string.Empty;
-                // Second block starts one past the midpoint, so the middle line stays out.
-                for (int i = Array.Length / 2 + 1; i < Array.Length; i++)
+                for (int i = Array.Length / 2; i < Array.Length; i++)
                 {
                     print += Array[i] + "\n";
                 }
@@ -193,7 +189,7 @@ namespace EvveDex
 
         /// <summary>
         /// Returns 0 after sending, -1 on any exception, or the failing status byte; a null reply
-        /// lands in the catch as -1. ImgUrl is not used.
+        /// lands in the catch as -1. The picture at ImgUrl is printed between the two text blocks.
         /// </summary>
         public int Print(string[] Array, bool IsBlackMark,int StepPrint,string ImgUrl)
         {
@@ -218,8 +214,7 @@ namespace EvveDex
                 com_port.Write(Data, 0, Data.Length);
                 Thread.Sleep(100);
 
-                // print is not cleared here, so the StepPrint feed lines are sent a second time
-                // ahead of the first text block.
+                print = string.Empty;
                 for (int i = 0; i < Array.Length / 2; i++)
                 {
                     print += Array[i] + "\n";
@@ -227,9 +222,10 @@ namespace EvveDex
                 Data = Encoding.GetEncoding("GB2312").GetBytes(print);
 
                 com_port.Write(Data, 0, Data.Length);
+                PrintImg(ImgUrl);
 
                 print = string.Empty;
-                for (int i = Array.Length / 2 + 1; i < Array.Length; i++)
+                for (int i = Array.Length / 2; i < Array.Length; i++)
                 {
                     print += Array[i] + "\n";
                 }

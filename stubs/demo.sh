@@ -8,15 +8,16 @@ top=$(cd "$(dirname "$0")/.." && pwd)
 dotnet build -nologo -v q "$top/example/example.csproj" > /dev/null || exit 1
 dotnet build -nologo -v q "$top/stubs/devices/devices.csproj" > /dev/null || exit 1
 dir=$(mktemp -d)
-pids=()
-trap 'kill "${pids[@]}" 2> /dev/null; wait 2> /dev/null; rm -rf "$dir"' EXIT
+socats=() stubs=()
+# The stand-ins end by themselves once socat is gone; kill is only for one that did not.
+trap 'kill "${socats[@]}" 2> /dev/null; sleep 0.3; kill "${stubs[@]}" 2> /dev/null; wait; rm -rf "$dir"' EXIT
 
 for device in board printer; do
-    socat pty,raw,echo=0,link="$dir/$device" pty,raw,echo=0,link="$dir/$device-far" & pids+=($!)
+    socat pty,raw,echo=0,link="$dir/$device" pty,raw,echo=0,link="$dir/$device-far" & socats+=($!)
     for i in $(seq 50); do [ -e "$dir/$device-far" ] && break; sleep 0.1; done
 done
-dotnet "$top/stubs/devices/bin/Debug/net10.0/devices.dll" board "$dir/board-far" 1-6 4 > "$dir/board.log" & pids+=($!)
-dotnet "$top/stubs/devices/bin/Debug/net10.0/devices.dll" printer "$dir/printer-far" > "$dir/printer.log" & pids+=($!)
+dotnet "$top/stubs/devices/bin/Debug/net10.0/devices.dll" board "$dir/board-far" 1-6 4 > "$dir/board.log" & stubs+=($!)
+dotnet "$top/stubs/devices/bin/Debug/net10.0/devices.dll" printer "$dir/printer-far" > "$dir/printer.log" & stubs+=($!)
 for i in $(seq 100); do grep -q ready "$dir/board.log" && grep -q ready "$dir/printer.log" && break; sleep 0.1; done
 
 dotnet "$top/example/bin/Debug/net10.0/example.dll" "$dir/board" "$dir/printer" "$@"

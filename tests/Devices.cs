@@ -59,8 +59,9 @@ public sealed class Device : IDisposable
 
     public void Dispose()
     {
-        stub.Kill();
-        socat.Kill();
+        socat.Kill();   // the stand-in ends by itself when its port goes away
+        if (!stub.WaitForExit(2000))
+            stub.Kill();
     }
 }
 

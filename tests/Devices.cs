@@ -45,16 +45,8 @@ public sealed class Device : IDisposable
     /// <summary>Reads on until a line holds the text; false if none does within 5 s of the last.</summary>
     public bool Saw(string text)
     {
-        for (string line; (line = Next()) != null;)
-            if (line.Contains(text))
-                return true;
-        return false;
-    }
-
-    /// <summary>Forgets what the stand-in printed so far.</summary>
-    public void Clear()
-    {
-        while (lines.TryTake(out _)) { }
+        List<string> got = Until(text);
+        return got.Count > 0 && got[^1].Contains(text);
     }
 
     public void Dispose()

@@ -69,61 +69,49 @@ static int key_line(const char *s, const char *e, const char *key, const char **
     return same(ks, ke, key);
 }
 
-long WritePrivateProfileString(const char *section, const char *key, const char *val, const char *path)
+/* Finds the key in the first [section] and hands back its value in *value; *insert is where a new
+ * key of the section goes, after its last non-blank line (NULL when the section is missing). */
+static int find(const char *text, const char *section, const char *key, const char **value, const char **insert)
 {
-    char *text = read_all(path);
-    const char *p = text;
-    size_t len = strlen(p);
-    size_t cap = len + strlen(section) + strlen(key) + strlen(val) + 16;
-    char *out = malloc(cap);
-    size_t n = 0;
-    int in_section = 0, found_section = 0, done = 0;
-    size_t insert_at = 0; /* where a new key goes: after the last non-blank line of the section */
-
-    while (*p)
+    int in_section = 0;
+    *insert = NULL;
+    for (const char *p = text; *p; p = strchr(p, '\n') + 1)
     {
-        const char *e = strchr(p, '\n'), *next = e + 1;
-        const char *value, *te;
+        const char *e = strchr(p, '\n'), *te;
         int is_header;
         int match = section_line(p, e, section, &is_header);
         if (is_header)
         {
-            in_section = match;
-            found_section |= match;
-            if (match)
-                insert_at = n + (next - p);
+            in_section = match && !*insert;
+            if (in_section)
+                *insert = e + 1;
         }
-        else if (in_section && !done && key_line(p, e, key, &value))
-        {
-            n += sprintf(out + n, "%.*s=%s\n", (int)(value - 1 - p), p, val);
-            done = 1;
-            p = next;
-            continue;
-        }
+        else if (in_section && key_line(p, e, key, value))
+            return 1;
         else if (in_section && trim(p, e, &te) != te)
-            insert_at = n + (next - p);
-        memcpy(out + n, p, next - p);
-        n += next - p;
-        p = next;
+            *insert = e + 1;
     }
-    if (!done && found_section)
-    {
-        size_t add = strlen(key) + strlen(val) + 2;
-        memmove(out + insert_at + add, out + insert_at, n - insert_at);
-        sprintf(out + insert_at, "%s=%s", key, val);
-        out[insert_at + add - 1] = '\n';
-        n += add;
-    }
-    else if (!done)
-    {
-        n += sprintf(out + n, "[%s]\n%s=%s\n", section, key, val);
-    }
+    return 0;
+}
 
+long WritePrivateProfileString(const char *section, const char *key, const char *val, const char *path)
+{
+    char *text = read_all(path);
+    const char *value, *insert;
+    int found = find(text, section, key, &value, &insert);
     FILE *f = fopen(path, "wb");
-    long ok = f != NULL && fwrite(out, 1, n, f) == n;
-    if (f)
-        ok = fclose(f) == 0 && ok;
-    free(out);
+    if (!f)
+    {
+        free(text);
+        return 0;
+    }
+    if (found)   /* the key stays as written; only its value is replaced */
+        fprintf(f, "%.*s%s\n%s", (int)(value - text), text, val, strchr(value, '\n') + 1);
+    else if (insert)
+        fprintf(f, "%.*s%s=%s\n%s", (int)(insert - text), text, key, val, insert);
+    else
+        fprintf(f, "%s[%s]\n%s=%s\n", text, section, key, val);
+    long ok = !ferror(f) & (fclose(f) == 0);
     free(text);
     return ok;
 }
@@ -131,21 +119,10 @@ long WritePrivateProfileString(const char *section, const char *key, const char 
 int GetPrivateProfileString(const char *section, const char *key, const char *def, char *buffer, int size, const char *path)
 {
     char *text = read_all(path);
+    const char *value, *insert;
     const char *from = def ? def : "", *to = from + strlen(from);
-    int in_section = 0;
-    for (const char *p = text; *p; p = strchr(p, '\n') + 1)
-    {
-        const char *e = strchr(p, '\n'), *value;
-        int is_header;
-        int match = section_line(p, e, section, &is_header);
-        if (is_header)
-            in_section = match;
-        else if (in_section && key_line(p, e, key, &value))
-        {
-            from = trim(value, e, &to);
-            break;
-        }
-    }
+    if (find(text, section, key, &value, &insert))
+        from = trim(value, strchr(value, '\n'), &to);
     int n = 0;
     if (size > 0)
     {

@@ -1,3 +1,5 @@
+using System.Threading;
+using System.Threading.Tasks;
 using DRADELOR;
 using EvveDex;
 using Xunit;
@@ -29,6 +31,7 @@ public class BoardTests
         Assert.Equal(0, board.chu_huo(devices.Board.Port, 1, 1, true, ref errstr));
         Assert.Equal(0, board.chu_huo(devices.Board.Port, 1, 2, true, ref errstr));
         Assert.Equal("出货 正常 检测到出货", errstr);
+        Assert.Equal(0x90, board.chu_huo("/nonexistent/port", 1, 1, true, ref errstr));   // not from the last reply
     }
 
     [Fact]
@@ -76,6 +79,24 @@ public class BoardTests
     }
 
     [Fact]
+    public void Shipment_takes_no_late_reply_for_the_next_command()
+    {
+        SelectionManguage board = new SelectionManguage();
+        board.Open_COM(devices.Wire.Port, 9600, 8);
+        try
+        {
+            int status = -1;
+            Assert.False(board.Shipment(1, 1, true, ref status));
+            devices.Wire.Read(6);
+            devices.Wire.Write(1, 0x5D, 0, 0xAA, 0);   // the reply comes after the wait
+            Thread.Sleep(100);
+            Assert.False(board.Shipment(1, 2, true, ref status));
+            devices.Wire.Read(6);
+        }
+        finally { board.CloseCOM(); }
+    }
+
+    [Fact]
     public void Selections_gets_the_board_reply_or_fault()
     {
         Selections board = new Selections();
@@ -93,7 +114,27 @@ public class BoardTests
             Assert.Equal("电机断路 光电开关正常", status);
             board.SelectionCom(120, 5, false);
             Assert.True(devices.Board.Saw("got 00 FF 7D 82 55 AA"));
-            System.Threading.Thread.Sleep(200);   // the reply is read before the port closes
+            Thread.Sleep(200);   // the reply is read before the port closes
+        }
+        finally { board.CloseCOM(); }
+    }
+
+    [Fact]
+    public void Selections_reads_the_next_reply_whole_after_a_lost_byte()
+    {
+        Selections board = new Selections();
+        board.Open_COM(devices.Wire.Port, 9600, 8);
+        try
+        {
+            board.SelectionCom(0, 1, false);
+            devices.Wire.Read(6);
+            devices.Wire.Write(0, 0x5D, 0, 0);   // the reply's last byte is lost
+            Thread.Sleep(100);
+            string status = "";
+            Task<int> command = Task.Run(() => board.SelectionCom(0, 20, false, ref status));
+            devices.Wire.Read(6);
+            devices.Wire.Write(0, 0x5C, 0x40, 0, 0);
+            Assert.Equal(0x40, command.Result);
         }
         finally { board.CloseCOM(); }
     }

@@ -7,12 +7,14 @@ using System.Threading;
 using Xunit;
 
 /// <summary>
-/// One stand-in of stubs/devices on the far end of a socat pair; Port is the driver's end.
+/// One stand-in of stubs/devices on the far end of a socat pair; Port is the driver's end. With no
+/// args the test itself plays the device on the far end, through Read and Write.
 /// </summary>
 public sealed class Device : IDisposable
 {
     public readonly string Port;
     readonly Process socat, stub;
+    readonly FileStream wire;
     readonly BlockingCollection<string> lines = new BlockingCollection<string>();
 
     public Device(string dir, string name, string args)
@@ -22,6 +24,11 @@ public sealed class Device : IDisposable
         socat = Process.Start("socat", $"pty,raw,echo=0,link={Port} pty,raw,echo=0,link={far}");
         for (int i = 0; i < 100 && !File.Exists(far); i++)
             Thread.Sleep(20);
+        if (args == null)
+        {
+            wire = new FileStream(far, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 0);
+            return;
+        }
         var info = new ProcessStartInfo("dotnet", $"{AppContext.BaseDirectory}devices.dll {args.Replace("PORT", far)}")
         { RedirectStandardOutput = true, StandardOutputEncoding = System.Text.Encoding.UTF8 };
         stub = Process.Start(info);
@@ -42,6 +49,16 @@ public sealed class Device : IDisposable
         return got;
     }
 
+    public byte[] Read(int count)
+    {
+        byte[] data = new byte[count];
+        for (int n = 0; n < count;)
+            n += wire.Read(data, n, count - n);
+        return data;
+    }
+
+    public void Write(params byte[] data) => wire.Write(data, 0, data.Length);
+
     /// <summary>Reads on until a line holds the text; false if none does within 5 s of the last.</summary>
     public bool Saw(string text)
     {
@@ -51,8 +68,9 @@ public sealed class Device : IDisposable
 
     public void Dispose()
     {
+        wire?.Dispose();
         socat.Kill();   // the stand-in ends by itself when its port goes away
-        if (!stub.WaitForExit(2000))
+        if (stub != null && !stub.WaitForExit(2000))
             stub.Kill();
     }
 }
@@ -62,7 +80,7 @@ public sealed class Devices : IDisposable
 {
     public const string Slots = "1-10 3";   // slots 1-10 are fitted, and 3 of them is empty
     readonly string dir = Directory.CreateTempSubdirectory("devices").FullName;
-    public readonly Device Board, Printer, NoPaper;
+    public readonly Device Board, Printer, NoPaper, Wire;
 
     public Devices()
     {
@@ -72,6 +90,7 @@ public sealed class Devices : IDisposable
         Board = new Device(dir, "board", "board PORT " + Slots);
         Printer = new Device(dir, "printer", "printer PORT");
         NoPaper = new Device(dir, "nopaper", "printer PORT no-paper");
+        Wire = new Device(dir, "wire", null);
     }
 
     public void Dispose()
@@ -79,6 +98,7 @@ public sealed class Devices : IDisposable
         Board.Dispose();
         Printer.Dispose();
         NoPaper.Dispose();
+        Wire.Dispose();
         Directory.Delete(dir, true);
     }
 }

@@ -22,6 +22,7 @@ namespace DRADELOR
         private  void com_close()//将解释器所在的计算机的COM端口关闭
         {
             du = false;
+            com_port_huo_dao.DataReceived -= new SerialDataReceivedEventHandler(du_com2);
             try
             {
                 com_port_huo_dao.Close();
@@ -96,6 +97,7 @@ namespace DRADELOR
             bool xiao_ye = false;//起到消耗货道Flag执行完后关闭的动作
             
             byte err_code = 0xff;
+            huodao_data = null;
             if (com_open(com_kou) == false)
             {
                    errstr = "COM口打开失败";
@@ -313,7 +315,7 @@ namespace DRADELOR
                     
                     
                 }
-                catch (Exception e) { Console.WriteLine(e.Message); this.com_close(); xiao_ye= false; }
+                catch (Exception e) { Console.WriteLine(e.Message); errstr = e.Message; this.com_close(); xiao_ye= false; }
 
                 
             }

@@ -82,7 +82,7 @@ namespace EvveDex
 
         /// <summary>
         /// Builds a 5-byte frame one byte at a time. start is the write position and goes back to 0
-        /// after each frame, so one lost byte shifts every later frame.
+        /// after each frame and with each command, so one lost byte spoils only that command's reply.
         /// </summary>
         private void SSPDataIn(byte RxChar)
         {
@@ -161,6 +161,8 @@ namespace EvveDex
         {
             CoilID = selection_NO;
             IsSensor = sensor;
+            start = 0;      // a new reply starts at its first byte
+            CMD_Res = 1;    // a late reply to an earlier command is not this one's
 
 
             byte[] ShipmentCMD = new byte[6];
@@ -222,6 +224,8 @@ namespace EvveDex
             //测货
             ShipmentCMD[4] = 0xaa;
             ShipmentCMD[5] = 0x55;
+            start = 0;
+            CMD_Res = 1;
             comPort.Write(ShipmentCMD, 0, ShipmentCMD.Length);  //第一发
 
             int sleep = 0;

@@ -71,9 +71,10 @@ namespace EvveDex
             {
                 errstr = "";
                 start = 0;
+                int status = SelectStatus;   // set last, as it ends the caller's wait
                 if (Receive[1] == 0x5D)
                 {
-                    SelectStatus = 0;
+                    status = 0;
                     errstr = "转动正常";
                 }
                 else if (Receive[1] == 0x5C)  //错误代码
@@ -100,7 +101,7 @@ namespace EvveDex
                     }
                     // The raw fault byte is stored, so callers can split it into the two nibbles
                     // themselves.
-                    SelectStatus = Receive[2];
+                    status = Receive[2];
                 }
                 if (IsSensor)   //带测货的情况下要加测货
                 {
@@ -108,10 +109,12 @@ namespace EvveDex
                         errstr += " 检测到出货";
                     else
                     {
-                        SelectStatus = 0x5A;
+                        if (status <= 0)   // a motor or MOS fault code stays
+                            status = 0x5A;
                         errstr += " 未检测到出货";
                     }
                 }
+                SelectStatus = status;
             }  //报文控制      
         }
         public void CloseCOM()
@@ -129,6 +132,7 @@ namespace EvveDex
             int timeout = 30000;
 
             SelectStatus = -1;
+            start = 0;      // a new reply starts at its first byte
             byte[] CoilBytes = new byte[6];
             CoilBytes[1] = (byte)(255 - CoilBytes[0]);
             switch (Comm)
@@ -173,6 +177,7 @@ namespace EvveDex
 
             int sleep = 0;
             int aaa = timeout;                       //选货超时
+            int begin = Environment.TickCount;
             while (sleep < aaa)
             {
                 Thread.Sleep(1);
@@ -184,7 +189,7 @@ namespace EvveDex
                 {
                     break;         //已收到回复
                 }
-                sleep++;
+                sleep = Environment.TickCount - begin;   // milliseconds, not loop passes
             }
             Status = errstr;
             return SelectStatus;
@@ -200,6 +205,7 @@ namespace EvveDex
             int timeout = 30000;
 
             SelectStatus = -1;
+            start = 0;      // a new reply starts at its first byte
             byte[] CoilBytes = new byte[6];
             CoilBytes[1] = (byte)(255 - CoilBytes[0]);
             switch (Comm)
@@ -253,6 +259,7 @@ namespace EvveDex
             int timeout = 30000;
 
             SelectStatus = -1;
+            start = 0;      // a new reply starts at its first byte
             IsSensor = false;   //设置货道不测货
             byte[] SlotBytes = new byte[6];
             SlotBytes[1] = (byte)(255 - SlotBytes[0]);
@@ -267,6 +274,7 @@ namespace EvveDex
 
             int sleep = 0;
             int aaa = timeout;                       //选货超时
+            int begin = Environment.TickCount;
             while (sleep < aaa)
             {
                 Thread.Sleep(1);
@@ -275,7 +283,7 @@ namespace EvveDex
                 {
                     break;         //已收到回复
                 }
-                sleep++;
+                sleep = Environment.TickCount - begin;   // milliseconds, not loop passes
             }
 
             return SelectStatus;

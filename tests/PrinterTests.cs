@@ -72,7 +72,8 @@ public class PrinterTests
         string picture = MakePicture();
         try
         {
-            proof.PrintImg(picture);
+            Assert.False(proof.PrintImg(picture + ".missing"));
+            Assert.True(proof.PrintImg(picture));
             Assert.Equal(new[] { "[line spacing 0]" }.Concat(Rows), Enumerable.Range(0, 17).Select(i => devices.Printer.Next()));
         }
         finally { proof.CloseCOM(); File.Delete(picture); }

@@ -155,8 +155,8 @@ namespace EvveDex
         /// <returns></returns>
         public byte Print(string[] Array)
         {
-            // 100 is returned when the status query got no reply; otherwise the first status byte
-            // is returned, even if printing then fails.
+            // 100 is returned when the status query got no reply or the lines could not be sent;
+            // otherwise the first status byte is returned.
             byte res = 100;
             byte[] state = Print_status();
             if (state != null)
@@ -183,6 +183,7 @@ namespace EvveDex
             }
             catch
             {
+                res = 100;
             }
             return res;
         }
@@ -275,7 +276,8 @@ namespace EvveDex
         /// 打印图片方法 黑白 灰预留
         /// </summary>
         /// <param name="tp_url">图像地址</param>
-        public unsafe void PrintImg(string tp_url)
+        /// <returns>false when the picture could not be read or sent</returns>
+        public unsafe bool PrintImg(string tp_url)
         {
             try
             {
@@ -283,7 +285,7 @@ namespace EvveDex
                 int fs = 3;  //数据格式
 
                 //打开图片
-                System.Drawing.Bitmap pic = new System.Drawing.Bitmap(tp_url);
+                using System.Drawing.Bitmap pic = new System.Drawing.Bitmap(tp_url);
                 int width1 = pic.Width;
                 int width2 = width1;
                 // Width is padded up to a multiple of 3. Example: 100 becomes 102.
@@ -327,6 +329,7 @@ namespace EvveDex
                     }
                     a += skip;
                 }
+                pic.UnlockBits(data);
                 // Packs each column of 8 rows into one byte with the top row in the most
                 // significant bit.
                 byte[,] bits = new byte[width2, height2 / 8];
@@ -365,12 +368,12 @@ namespace EvveDex
                     linedata[linedata.Length - 1] = 10;
                     com_port.Write(linedata, 0, linedata.Length);
                 }
-
+                return true;
             }
             catch
             {
 
-
+                return false;
             }
 
         }

@@ -46,6 +46,7 @@ public class DataTests
         byte[] filled = Type_conversion.FillStr("a中b文");
         Assert.Equal(64, filled.Length);
         Assert.Equal(gb.GetBytes("a 中b 文").Concat(Enumerable.Repeat((byte)0x20, 56)).ToArray(), filled);
+        Assert.Equal(Enumerable.Repeat((byte)0x20, 64), Type_conversion.FillStr(""));
     }
 
     [Fact]

@@ -75,7 +75,7 @@ namespace EvveDex
 
             short wordLength = 0;
             byte[] _int = System.Text.Encoding.GetEncoding("gb2312").GetBytes(str);
-            mBytes[0] = _int[0];  //首位自动对齐
+            mBytes[0] = _int.Length > 0 ? _int[0] : (byte)0x20;  //首位自动对齐
 
             for (int i = 1; i < _int.Length; i++)  //从第二位开始接收
             {

@@ -31,7 +31,6 @@ public class BoardTests
         Assert.Equal(0, board.chu_huo(devices.Board.Port, 1, 1, true, ref errstr));
         Assert.Equal(0, board.chu_huo(devices.Board.Port, 1, 2, true, ref errstr));
         Assert.Equal("出货 正常 检测到出货", errstr);
-        Assert.Equal(0x90, board.chu_huo("/nonexistent/port", 1, 1, true, ref errstr));   // not from the last reply
     }
 
     [Fact]

@@ -189,8 +189,8 @@ namespace EvveDex
             comPort.Write(ShipmentCMD, 0, ShipmentCMD.Length);  //第一发
 
             int sleep = 0;
-            int aaa = 500;                       //选货超时
-            while (sleep < aaa)
+            int timeout = 500;                       //选货超时
+            while (sleep < timeout)
             {
                 Thread.Sleep(1);
 

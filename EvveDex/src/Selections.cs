@@ -176,9 +176,8 @@ namespace EvveDex
             comPort.Write(CoilBytes, 0, CoilBytes.Length);  //第一发
 
             int sleep = 0;
-            int aaa = timeout;                       //选货超时
             int begin = Environment.TickCount;
-            while (sleep < aaa)
+            while (sleep < timeout)  //选货超时
             {
                 Thread.Sleep(1);
 
@@ -189,7 +188,7 @@ namespace EvveDex
                 {
                     break;         //已收到回复
                 }
-                sleep = Environment.TickCount - begin;   // milliseconds, not loop passes
+                sleep = Environment.TickCount - begin;   // milliseconds
             }
             Status = errstr;
             return SelectStatus;
@@ -202,8 +201,6 @@ namespace EvveDex
         /// </summary>
         public void SelectionCom(byte Comm, byte selectionNo, bool Sensor)
         {
-            int timeout = 30000;
-
             SelectStatus = -1;
             start = 0;      // a new reply starts at its first byte
             byte[] CoilBytes = new byte[6];
@@ -214,7 +211,6 @@ namespace EvveDex
                     CoilBytes[2] = Comm;
                     break;
                 case 101:
-                    timeout = 600000;
                     CoilBytes[2] = Comm;
                     break;
                 case 102:
@@ -273,9 +269,8 @@ namespace EvveDex
             comPort.Write(SlotBytes, 0, SlotBytes.Length);  //第一发
 
             int sleep = 0;
-            int aaa = timeout;                       //选货超时
             int begin = Environment.TickCount;
-            while (sleep < aaa)
+            while (sleep < timeout)  //选货超时
             {
                 Thread.Sleep(1);
 
@@ -283,7 +278,7 @@ namespace EvveDex
                 {
                     break;         //已收到回复
                 }
-                sleep = Environment.TickCount - begin;   // milliseconds, not loop passes
+                sleep = Environment.TickCount - begin;   // milliseconds
             }
 
             return SelectStatus;

@@ -75,7 +75,7 @@ namespace DRADELOR
             {
                 for (int i = 0; i < bytes.Length; i++)
                 {
-                    returnStr += bytes[i].ToString("X2") + "\x0020";
+                    returnStr += bytes[i].ToString("X2") + " ";
                 }
             }
             return returnStr;
@@ -108,31 +108,30 @@ namespace DRADELOR
             {
                 try
                 {
-                    byte[] write_data = null;
-                    write_data = new byte[6];
+                    byte[] write_data = new byte[6];
                     write_data[0] = (byte)zhu;
-                    write_data[1] = (byte)((byte)255 - write_data[0]);
-                    write_data[2] = (byte)100;
-                    write_data[3] = (byte)155;
-                    write_data[4] = (byte)85;
-                    write_data[5] = (byte)170;
+                    write_data[1] = (byte)(255 - write_data[0]);
+                    write_data[2] = 100;
+                    write_data[3] = 155;
+                    write_data[4] = 85;
+                    write_data[5] = 170;
 
                     this.com_port_huo_dao.Write(write_data, 0, write_data.Length);
                     System.Threading.Thread.Sleep(360);
                     write_data = new byte[6];
                     write_data[0] = (byte)zhu;
-                    write_data[1] = (byte)((byte)255 - write_data[0]);
+                    write_data[1] = (byte)(255 - write_data[0]);
                     write_data[2] = (byte)huodao;
-                    write_data[3] = (byte)((byte)255 - write_data[2]);
+                    write_data[3] = (byte)(255 - write_data[2]);
                     if (jian == true)
                     {
-                        write_data[4] = (byte)170;
-                        write_data[5] = (byte)85;
+                        write_data[4] = 170;
+                        write_data[5] = 85;
                     }
                     else
                     {
-                        write_data[4] = (byte)85;
-                        write_data[5] = (byte)170;
+                        write_data[4] = 85;
+                        write_data[5] = 170;
                     }
 
                      huodao_data = null;

@@ -74,26 +74,26 @@ namespace EvveDex
             byte[] mBytes = new byte[64];
 
             short wordLength = 0;
-            byte[] _int = System.Text.Encoding.GetEncoding("gb2312").GetBytes(str);
-            mBytes[0] = _int.Length > 0 ? _int[0] : (byte)0x20;  //首位自动对齐
+            byte[] strBytes = System.Text.Encoding.GetEncoding("gb2312").GetBytes(str);
+            mBytes[0] = strBytes.Length > 0 ? strBytes[0] : (byte)0x20;  //首位自动对齐
 
-            for (int i = 1; i < _int.Length; i++)  //从第二位开始接收
+            for (int i = 1; i < strBytes.Length; i++)  //从第二位开始接收
             {
                 wordLength++;
                 if (wordLength >= 64)    //循环赋值64位
                     break;
                 //逢双偶数位判断  输入全英文将无法调整
-                if (_int[i - 1] < 128 && _int[i] > 128 && wordLength % 2 == 1)  //仅限于英文+空格+繁体调整
+                if (strBytes[i - 1] < 128 && strBytes[i] > 128 && wordLength % 2 == 1)  //仅限于英文+空格+繁体调整
                 {
                     mBytes[wordLength] = 0x20;      //如果字母不在偶数点位的话，就将后面直接的基础代码数字前边添加一个空格，用于换行
                     wordLength++;
                     if (wordLength >= 64)
                         break;
-                    mBytes[wordLength] = _int[i];
+                    mBytes[wordLength] = strBytes[i];
                 }
                 else
                 {
-                    mBytes[wordLength] = _int[i];
+                    mBytes[wordLength] = strBytes[i];
                 }
  
             }

@@ -1341,8 +1341,6 @@ namespace EvveDex
 
         public byte[] encrypt_data(byte[] rr)
         {
-            byte[] jj = new byte[2];
-
             byte sum = 0, vsum = 0;
             byte by;
             byte i, j;
@@ -1476,9 +1474,6 @@ namespace EvveDex
             }
 
 
-
-            tt = 0;
-            i = 0;
 
 
 

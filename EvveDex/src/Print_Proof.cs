@@ -264,8 +264,7 @@ namespace EvveDex
         {
             try
             {
-                byte[] data;
-                data = new byte[2] { 0x1D, 0x0C };
+                byte[] data = new byte[2] { 0x1D, 0x0C };
                 com_port.Write(data, 0, data.Length);
             }
             catch
